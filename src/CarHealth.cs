@@ -49,7 +49,7 @@ public class CarHealth : MonoBehaviour
 	void Start () 
 	{
 		_gameController = FindObjectOfType<GameController>();
-		_currentHp = 100f;
+		_currentHp = MaxHp;
 
 		_engine = GetComponentInChildren<EngineController>();
 		_carAi = GetComponentInChildren<CarAi>();
@@ -285,8 +285,7 @@ public class CarHealth : MonoBehaviour
 			Log("Heal for "+healAmount);
 		}
 		_currentHp+=healAmount;
-		// Clamped to 100, not MaxHp, so a MaxHp other than 100 changes the engine ratio below.
-		_currentHp = Mathf.Clamp(_currentHp, 0, 100);
+		_currentHp = Mathf.Clamp(_currentHp, 0, MaxHp);
 		InvokeInfoListener();
 		if(_engine != null)
 			_engine.EngineHealth = _currentHp / MaxHp;
