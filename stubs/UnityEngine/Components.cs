@@ -185,7 +185,11 @@ namespace UnityEngine
 		// Takes the first transition out of the current state whose condition holds.
 		internal void Transit()
 		{
-			foreach (string[] t in _controller == null ? new List<string[]>() : _controller.Transitions)
+			if (_controller == null)
+			{
+				return;
+			}
+			foreach (string[] t in _controller.Transitions)
 			{
 				if (t[0] == _state && GetBool(t[2].TrimStart('!')) != t[2].StartsWith("!"))
 				{
