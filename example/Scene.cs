@@ -117,7 +117,7 @@ public class Scene
 		t.position = t.position + body.velocity * FrameTime;
 	}
 
-	CarHealth Car(string name, Vector3 position, Color color, float mass)
+	public CarHealth Car(string name, Vector3 position, Color color, float mass)
 	{
 		var car = Part(name, null, position);
 		car.layer = LayerMask.NameToLayer("ActiveCar");

@@ -82,7 +82,7 @@ public class CarAi : MonoBehaviour {
 				AiTarget target = aiTargets[0];
 				foreach (AiTarget aiTarget in aiTargets)
 				{
-					if (target.Priority < aiTarget.Priority)
+					if (target.Priority > aiTarget.Priority)
 					{
 						target = aiTarget;
 					}
@@ -633,6 +633,7 @@ public class CarAi : MonoBehaviour {
 					_targetHealth = targetHealth;
 					SetParam(PlayerIsNearParam, true);
 					// Starts the once-a-second closeness counter for this target.
+					CancelInvoke("TargetNearChecker");
 					TargetNearChecker();
 					return;
 				}

@@ -40,8 +40,7 @@ public class CarHealth : MonoBehaviour
 	{
 		if (Input.GetKeyDown (KeyCode.Q)) {
 			if(!_carAi) {
-				_engine.EngineHealth = 0;
-				BreakCarModel();
+				BreakTheCar(false);
 			}
 		}
 	}
@@ -126,7 +125,8 @@ public class CarHealth : MonoBehaviour
 		BurstCrashParticles(transform.position + UnityEngine.Random.insideUnitSphere, 1.0f, 0.33f);
 		BurstCrashParticles(transform.position + UnityEngine.Random.insideUnitSphere, 1.0f, 0.33f);
 
-		_carVisuals.BreakGlass();
+		if(_carVisuals != null)
+			_carVisuals.BreakGlass();
 	}
 	#endregion
 
@@ -306,8 +306,8 @@ public class CarHealth : MonoBehaviour
 		}
 		
 		InvokeInfoListener();
-		// At zero HP the engine health is left as BreakTheCar set it, which is 0.
-		if (_currentHp > 0.0f && _engine != null)
+		// Below 1 HP the engine health is left as BreakTheCar set it, which is 0.
+		if (_currentHp >= 1.0f && _engine != null)
 		{
 			_engine.EngineHealth = _currentHp / MaxHp;
 		}

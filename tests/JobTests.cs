@@ -117,9 +117,11 @@ public class JobTests
 	public void AiPicksOnlyTargetsItMayChase()
 	{
 		_scene.Ai.IsSupervision = true;
+		_scene.Car("Rival", new Vector3(0, 0, 60), Color.white, 1000).gameObject.AddComponent<AiTarget>().Priority = 5;
 		Step();
 		Step();
 		Assert.Equal("PlayerSmash", _scene.AiState);
+		Assert.Equal(_scene.Player.transform.position, _scene.Ai.NavMeshAgent.destination);
 
 		_scene = new Scene();
 		Step();
@@ -185,6 +187,13 @@ public class JobTests
 		Assert.Equal(0, _scene.Enemy.GetComponent<EngineController>().EngineHealth);
 		Assert.False(_scene.Ai.gameObject.activeSelf);
 		Assert.Equal(1, _scene.GameController.EnemiesDied);
+
+		_scene = new Scene();
+		Object.DestroyImmediate(_scene.Enemy.GetComponent<CarVisuals>());
+		Step();
+		_scene.Enemy.ApplyDamage(100, false);
+		Assert.Equal(0, _scene.Enemy.GetComponent<EngineController>().EngineHealth);
+		Assert.Equal(1, _scene.GameController.EnemiesDied);
 	}
 
 	[Fact]
@@ -209,6 +218,16 @@ public class JobTests
 		Assert.Equal(4, _scene.Player.GetComponentsInChildren<FixedJoint>().Length);
 		Assert.Equal(0, _scene.Player.GetComponent<EngineController>().EngineHealth);
 		Assert.Empty(_scene.Enemy.GetComponentsInChildren<FixedJoint>());
+		int bursts = Object.FindObjectsOfType<CrashParticleController>().Length;
+		_scene.Player.ApplyDamage(100, false);
+		Assert.Equal(bursts, Object.FindObjectsOfType<CrashParticleController>().Length);
+
+		_scene = new Scene();
+		Object.DestroyImmediate(_scene.Player.GetComponent<EngineController>());
+		Step();
+		Input.PressKey(KeyCode.Q);
+		Step();
+		Assert.Equal(4, _scene.Player.GetComponentsInChildren<FixedJoint>().Length);
 	}
 
 	[Fact]

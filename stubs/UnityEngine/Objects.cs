@@ -42,7 +42,12 @@ namespace UnityEngine
 
 		public static void DestroyImmediate(Object o)
 		{
-			((GameObject)o).Destroy();
+			if (o is Component c)
+			{
+				c.Destroyed = true;
+				c.gameObject.Components.Remove(c);
+			}
+			else ((GameObject)o).Destroy();
 		}
 
 		public static T FindObjectOfType<T>() where T : Object
@@ -203,6 +208,11 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			Engine.Timers.Add(new Engine.Timer { Target = this, Method = methodName, Due = Time.time + time, Repeat = repeatRate });
+		}
+
+		public void CancelInvoke(string methodName)
+		{
+			Engine.Timers.RemoveAll(t => t.Target == this && t.Method == methodName);
 		}
 	}
 
