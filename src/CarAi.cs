@@ -239,8 +239,7 @@ public class CarAi : MonoBehaviour {
 			controlInput.Brake = 1;
 		}
 		
-		var controlInput2 = SteerRayCast(controlInput);
-		ApplyInput(controlInput2);
+		ApplyInput(SteerRayCast(controlInput));
 
 	}
 
@@ -258,8 +257,7 @@ public class CarAi : MonoBehaviour {
 			controlInput.Brake = 1;
 		}
 
-		var controlInput2 = SteerRayCast(controlInput);
-		ApplyInput(controlInput2);
+		ApplyInput(SteerRayCast(controlInput));
 	}
 
 	ControlInput SteerRayCast(ControlInput prevInput)
@@ -273,12 +271,12 @@ public class CarAi : MonoBehaviour {
 		float dist = hyperplaneDistance * RaycastDistance*2.0f;
 		// Angles in degrees of rays reaching 1.5 and 3 units sideways at the probe distance; e.g.
 		// at 2 this is atan(0.75) ≈ 36.9°.
-		float raymanSmallAngle = 57.2957795f * Mathf.Atan(1.5f / hyperplaneDistance);
-		float raymanBigAngle = 57.2957795f * Mathf.Atan(3.0f / hyperplaneDistance);
+		float raymanSmallAngle = Mathf.Rad2Deg * Mathf.Atan(1.5f / hyperplaneDistance);
+		float raymanBigAngle = Mathf.Rad2Deg * Mathf.Atan(3.0f / hyperplaneDistance);
 		// Slanted rays are lengthened by 1/cos so their forward reach matches the probe distance;
 		// at 2 the small one is 2.5×RaycastDistance.
-		float dist1 = hyperplaneDistance / Mathf.Cos(0.0174532924f * raymanSmallAngle) * RaycastDistance;
-		float dist2 = hyperplaneDistance / Mathf.Cos(0.0174532924f * raymanBigAngle) * RaycastDistance;
+		float dist1 = hyperplaneDistance / Mathf.Cos(Mathf.Deg2Rad * raymanSmallAngle) * RaycastDistance;
+		float dist2 = hyperplaneDistance / Mathf.Cos(Mathf.Deg2Rad * raymanBigAngle) * RaycastDistance;
 		
 		// DEBUG RAYS
 		if (IsDebug){
@@ -405,7 +403,7 @@ public class CarAi : MonoBehaviour {
 		{
 			Debug.DrawRay(transform.position, transform.up * distance, Color.green);
 		}
-		return Physics.Raycast(transform.position, Quaternion.AngleAxis(angle, transform.up) * forward, out hit, distance, (int)RaycastLayers);
+		return Physics.Raycast(transform.position, Quaternion.AngleAxis(angle, transform.up) * forward, out hit, distance, RaycastLayers);
 	}
 
 	void DrawHitRay(float angle, float distance)
@@ -428,7 +426,7 @@ public class CarAi : MonoBehaviour {
 		// instead of hesitating.
 		if (transform.InverseTransformDirection(NavMeshAgent.desiredVelocity).normalized.z < -0.9f)
 		{
-			angle = Mathf.Sign(angle)*1;
+			angle = Mathf.Sign(angle);
 		}
 
 		if (Mathf.Abs(angle) > 0.01f)
@@ -562,7 +560,7 @@ public class CarAi : MonoBehaviour {
 			var controlInput = RouteByNavigator();
 			// Reverse steering follows the navigator's turn side, defaulting to 1 when it gives no
 			// steer.
-			_stackSteer = controlInput.Steer != null ? Mathf.Sign(controlInput.Steer.Value)*1 : 1;
+			_stackSteer = controlInput.Steer != null ? Mathf.Sign(controlInput.Steer.Value) : 1;
 		} else
 		{
 			Invoke("StackChecker", _stackCheckTime);
