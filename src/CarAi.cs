@@ -271,116 +271,116 @@ public class CarAi : MonoBehaviour {
 		float dist = hyperplaneDistance * RaycastDistance*2.0f;
 		// Angles in degrees of rays reaching 1.5 and 3 units sideways at the probe distance; e.g.
 		// at 2 this is atan(0.75) ≈ 36.9°.
-		float raymanSmallAngle = Mathf.Rad2Deg * Mathf.Atan(1.5f / hyperplaneDistance);
-		float raymanBigAngle = Mathf.Rad2Deg * Mathf.Atan(3.0f / hyperplaneDistance);
+		float smallRayAngle = Mathf.Rad2Deg * Mathf.Atan(1.5f / hyperplaneDistance);
+		float bigRayAngle = Mathf.Rad2Deg * Mathf.Atan(3.0f / hyperplaneDistance);
 		// Slanted rays are lengthened by 1/cos so their forward reach matches the probe distance;
 		// at 2 the small one is 2.5×RaycastDistance.
-		float dist1 = hyperplaneDistance / Mathf.Cos(Mathf.Deg2Rad * raymanSmallAngle) * RaycastDistance;
-		float dist2 = hyperplaneDistance / Mathf.Cos(Mathf.Deg2Rad * raymanBigAngle) * RaycastDistance;
+		float smallRayDistance = hyperplaneDistance / Mathf.Cos(Mathf.Deg2Rad * smallRayAngle) * RaycastDistance;
+		float bigRayDistance = hyperplaneDistance / Mathf.Cos(Mathf.Deg2Rad * bigRayAngle) * RaycastDistance;
 		
 		// DEBUG RAYS
 		if (IsDebug){
-		Debug.DrawRay(transform.position, Quaternion.AngleAxis(raymanBigAngle, transform.up) * forward * dist2, Color.white);
-		Debug.DrawRay(transform.position, Quaternion.AngleAxis(-raymanBigAngle, transform.up) * forward * dist2, Color.white);
-		Debug.DrawRay(transform.position, Quaternion.AngleAxis(raymanSmallAngle, transform.up) * forward * dist1, Color.white);
-		Debug.DrawRay(transform.position, Quaternion.AngleAxis(-raymanSmallAngle, transform.up) * forward * dist1, Color.white);
+		Debug.DrawRay(transform.position, Quaternion.AngleAxis(bigRayAngle, transform.up) * forward * bigRayDistance, Color.white);
+		Debug.DrawRay(transform.position, Quaternion.AngleAxis(-bigRayAngle, transform.up) * forward * bigRayDistance, Color.white);
+		Debug.DrawRay(transform.position, Quaternion.AngleAxis(smallRayAngle, transform.up) * forward * smallRayDistance, Color.white);
+		Debug.DrawRay(transform.position, Quaternion.AngleAxis(-smallRayAngle, transform.up) * forward * smallRayDistance, Color.white);
 		Debug.DrawRay(transform.position, Quaternion.AngleAxis(0, transform.up) * forward * dist, Color.white);
 		Debug.DrawRay(transform.position, Quaternion.AngleAxis(90, transform.up) * forward * SideRaycastDistance, Color.white);
 		Debug.DrawRay(transform.position, Quaternion.AngleAxis(-90, transform.up) * forward * SideRaycastDistance, Color.white);
 		}
 
-		// Left side detection
-		bool isLeft = false;
+		// Right side detection
+		bool isRight = false;
 		RaycastHit hit;
-		if (CarRaycast(out hit, raymanBigAngle, dist2)) {
+		if (CarRaycast(out hit, bigRayAngle, bigRayDistance)) {
 			if (!IsNeedToIgnoreHit(hit)){
-				DrawHitRay(raymanBigAngle, dist2);
-				isLeft = true;
+				DrawHitRay(bigRayAngle, bigRayDistance);
+				isRight = true;
 			}
 		}
 		if (CarRaycast(out hit, 90, SideRaycastDistance)) {
 			if (!IsNeedToIgnoreHit(hit)){
 				DrawHitRay(90, SideRaycastDistance);
-				isLeft = true;
+				isRight = true;
 			}
 		}
 
-		// Right side detection
-		bool isRight = false;
-		if (CarRaycast(out hit, -raymanBigAngle, dist2)) {
+		// Left side detection
+		bool isLeft = false;
+		if (CarRaycast(out hit, -bigRayAngle, bigRayDistance)) {
 			if (!IsNeedToIgnoreHit(hit)){
-				DrawHitRay(-raymanBigAngle, dist2);
-				isRight = true;
+				DrawHitRay(-bigRayAngle, bigRayDistance);
+				isLeft = true;
 			}
 		}
 		if (CarRaycast(out hit, -90, SideRaycastDistance)) {
 			if (!IsNeedToIgnoreHit(hit)){
 				DrawHitRay(-90, SideRaycastDistance);
-				isRight = true;
+				isLeft = true;
 			}
 		}
 
 		// Front detection
-        float steering = 0;
-        if (CarRaycast(out hit, -raymanSmallAngle, dist1))
+        float steerFromLeft = 0;
+        if (CarRaycast(out hit, -smallRayAngle, smallRayDistance))
         {
 	        if (!IsNeedToIgnoreHit(hit))
 	        {
-		        DrawHitRay(-raymanSmallAngle, dist1);
+		        DrawHitRay(-smallRayAngle, smallRayDistance);
 		        // Steering strength is 1 for a hit at the origin, falling to 0 at full ray length.
-		        steering = Mathf.Lerp(1f, 0, hit.distance / dist1);
+		        steerFromLeft = Mathf.Lerp(1f, 0, hit.distance / smallRayDistance);
 	        }
         }
-        float steering2 = 0;
-        if (CarRaycast(out hit, raymanSmallAngle, dist1))
+        float steerFromRight = 0;
+        if (CarRaycast(out hit, smallRayAngle, smallRayDistance))
         {
 	        if (!IsNeedToIgnoreHit(hit))
 	        {
-		        DrawHitRay(raymanSmallAngle, dist1);
-		        steering2 = Mathf.Lerp(1f, 0, hit.distance / dist1);
+		        DrawHitRay(smallRayAngle, smallRayDistance);
+		        steerFromRight = Mathf.Lerp(1f, 0, hit.distance / smallRayDistance);
 	        }
         }
         
-		float breakingInput = prevInput.Brakef;
+		float brakeInput = prevInput.Brakef;
 		if (CarRaycast(out hit, 0, dist))
 		{
 			if (!IsNeedToIgnoreHit(hit))
 			{
 				DrawHitRay(0, dist);
 				// The 0.1 shift gives full braking for hits within the first tenth of the ray.
-				float breakingInput2 = Mathf.Lerp(1f, 0, hit.distance / dist - 0.1f);
+				float obstacleBrake = Mathf.Lerp(1f, 0, hit.distance / dist - 0.1f);
 				// Keeps the stronger of the navigator brake and the obstacle brake.
-				breakingInput = breakingInput2 > breakingInput ? breakingInput2 : breakingInput;
+				brakeInput = obstacleBrake > brakeInput ? obstacleBrake : brakeInput;
 			}
 		}
 
 		// generate input
 		float? steerResult = prevInput.Steer;
-		// Avoidance steer is only applied away from a side that is already blocked.
-		if (steering > 0 && isLeft == false)
+		// Avoidance steer is never applied toward a side that is already blocked.
+		if (steerFromLeft > 0 && isRight == false)
 		{
-			steerResult = steering;
+			steerResult = steerFromLeft;
 		}
-		else if (steering2 > 0 && isRight == false)
+		else if (steerFromRight > 0 && isLeft == false)
 		{
-			steerResult = -steering2;
+			steerResult = -steerFromRight;
 		}
 
 		// A side hit cancels any steer toward that side, including the navigator's.
-		if (isRight && steerResult < 0 || isLeft && steerResult > 0)
+		if (isLeft && steerResult < 0 || isRight && steerResult > 0)
 		{
 			steerResult = 0;
 		}
-		float? throttleResult = (breakingInput > 0) ? 0 : prevInput.Throttle;
+		float? throttleResult = (brakeInput > 0) ? 0 : prevInput.Throttle;
 		
 		// Under 5 km/h obstacle braking is dropped, so a car blocked from the front can still move
 		// off.
 		if (CarDriver.GetCurrentSpeedKMH() < 5)
 		{
 			throttleResult = prevInput.Throttle;
-			breakingInput = prevInput.Brakef;
+			brakeInput = prevInput.Brakef;
 		}
-		return new ControlInput(){Brake = breakingInput, Steer = steerResult, Throttle = throttleResult};
+		return new ControlInput(){Brake = brakeInput, Steer = steerResult, Throttle = throttleResult};
 	}
 
 	bool IsNeedToIgnoreHit(RaycastHit hit)
