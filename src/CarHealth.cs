@@ -177,15 +177,15 @@ public class CarHealth : MonoBehaviour
 		// Tangential slide direction: the part of the relative velocity lying in the contact
 		// plane. Zero relative velocity, or velocity along the normal, gives a zero vector here.
 		Vector3 scratchDir = Vector3.Cross(Vector3.Cross(normal, collision.relativeVelocity), normal).normalized;
-		float vSratchDotN = Mathf.Abs(Vector3.Dot(scratchDir, collision.relativeVelocity));
+		float vScratchDotN = Mathf.Abs(Vector3.Dot(scratchDir, collision.relativeVelocity));
 
 		if(IsDebug)
 		{
 			Log("OnCollision V = "+ vDotN);
-			Log("OnCollision scratchV = "+ vSratchDotN);
+			Log("OnCollision scratchV = "+ vScratchDotN);
 		}
 
-		if(vSratchDotN > 3.0f)
+		if(vScratchDotN > 3.0f)
 		{
 			//Scratches
 			if(Vector3.Dot(scratchDir, collision.relativeVelocity.normalized)>0.5f)
@@ -193,7 +193,7 @@ public class CarHealth : MonoBehaviour
 				if(_qualityHolder == null || _qualityHolder.Quality > QualityHolder.QualityLevel.Low ){
 					if(CollisionAudioClips.Length>0)
 					{
-						SoundManager.PlaySoundAtPosition(GetRandomElement(CollisionAudioClips), collision.contacts[0].point, SoundManager.SoundType.GameSound, vSratchDotN/40.0f);
+						SoundManager.PlaySoundAtPosition(GetRandomElement(CollisionAudioClips), collision.contacts[0].point, SoundManager.SoundType.GameSound, vScratchDotN/40.0f);
 					}
 
 					if(ScratchParticles != null)
@@ -202,7 +202,7 @@ public class CarHealth : MonoBehaviour
 						var scratchP = (CrashParticleController)Instantiate(ScratchParticles, collision.contacts[0].point, rotationP);
 						scratchP.gameObject.SetActive(true);
 
-						scratchP.SetImpactValue(vSratchDotN/40.0f);
+						scratchP.SetImpactValue(vScratchDotN/40.0f);
 						scratchP.PlayParticle();
 					}
 				}
@@ -266,9 +266,7 @@ public class CarHealth : MonoBehaviour
 
 		if(CrashParticles != null)
 		{
-			var crashP = CrashParticles;
-			var rotationP = Quaternion.identity;
-			crashP = (CrashParticleController)Instantiate(crashP, point, rotationP);
+			var crashP = (CrashParticleController)Instantiate(CrashParticles, point, Quaternion.identity);
 
 			crashP.gameObject.SetActive(true);
 
