@@ -5,7 +5,7 @@ using Xunit;
 // The engine stand-in is static: one scene at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class GameTests
 {
 	Scene _scene = new Scene();
 
