@@ -114,7 +114,7 @@ namespace UnityEngine
 
 	public static class Mathf
 	{
-		public const float Deg2Rad = (float)System.Math.PI / 180;
+		public const float Deg2Rad = (float)(System.Math.PI / 180);
 		public const float Rad2Deg = (float)(180 / System.Math.PI);
 
 		public static float Abs(float f) { return System.Math.Abs(f); }
